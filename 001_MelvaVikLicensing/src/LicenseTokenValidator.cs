@@ -19,17 +19,7 @@ public sealed class LicenseTokenValidator
     /// </summary>
     public LicenseTokenValidator(string? publicKeyPem = null)
     {
-        var pem = publicKeyPem ?? """
-            -----BEGIN PUBLIC KEY-----
-            MIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAsYsYJunANl1Ry7pkQX+y
-            omWdG+CBM2qIUTenfgNX/quBwhJFB7GopRfqIABw0d43yRzwxQgUVdafjHeIHimT
-            Ni6oeU+LN8tmHfGe0811AJyT3rXZLy7KaG9WQdqN2umtwaT7KBk7flIV3r7UTbr/
-            6Q62HBvdJhdtFmXtrj29BTc9XTxKNRATEUMjZMgp47dBWGI94HbKbSETMS8JZTwJ
-            Nk5GwPm52ZQiTfBW1x2qL4ufaBQRAiAr3hyLd3E27vwoR1srjTApi/Ib09mouR+n
-            7JoTQGCD5okvZTjlWaGaNIedo+X9IYWTcEJUxIAbvn0R7um/8yBjxGVXbgDprc1F
-            cQIDAQAB
-            -----END PUBLIC KEY-----
-            """;
+        var pem = publicKeyPem ?? EmbeddedSigningKey.PublicKeyPem;
 
         var rsa = RSA.Create();
         rsa.ImportFromPem(pem.AsSpan());

@@ -64,3 +64,33 @@ public sealed record RefreshResponse(
 /// Standard error envelope.
 /// </summary>
 public sealed record LicenseError(string Code, string Message);
+
+/// <summary>
+/// Client → License Server. Asks for an activation code to be emailed to this address.
+/// </summary>
+public sealed record RequestActivationCodeRequest(string Email);
+
+/// <summary>
+/// License Server → client, response to RequestActivationCodeRequest.
+/// </summary>
+public sealed record RequestActivationCodeResponse;
+
+/// <summary>
+/// Client → License Server. Trades the emailed code for a JWT bound to MachineId.
+/// </summary>
+public sealed record ActivateRequest(
+    string Email,
+    string Code,
+    string MachineId,
+    string Hostname,
+    string Os,
+    string AppKind,
+    string? LanIp);
+
+/// <summary>
+/// License Server → client, response to ActivateRequest.
+/// </summary>
+public sealed record ActivateResponse(
+    string Jwt,
+    DateTimeOffset ExpiresAt,
+    string Plan);
