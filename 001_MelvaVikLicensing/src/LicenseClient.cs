@@ -47,7 +47,7 @@ public sealed class LicenseClient
                 ? new(false, default, error.Code, error.Message)
                 : Unknown<TResponse>($"HTTP {(int)response.StatusCode} without an error envelope");
         }
-        catch (Exception ex) when (ex is HttpRequestException or JsonException or NotSupportedException
+        catch (Exception ex) when (ex is HttpRequestException or JsonException
                                        || (ex is TaskCanceledException && !ct.IsCancellationRequested))
         {
             return Unknown<TResponse>($"{route}: {ex.Message}");
