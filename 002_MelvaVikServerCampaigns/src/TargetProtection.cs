@@ -92,5 +92,5 @@ public sealed class TargetProtection
     /// «http://host:port/path», а в allowlist хосты лежат голой строкой.
     /// </summary>
     public static string ExtractHostname(string url)
-        => Uri.TryCreate(url, UriKind.Absolute, out var u) ? u.IdnHost : url;
+        => Uri.TryCreate(url, UriKind.Absolute, out var u) ? u.DnsSafeHost : url;
 }
